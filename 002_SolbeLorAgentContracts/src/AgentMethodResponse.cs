@@ -15,3 +15,15 @@ public record AgentMethodResponse
     /// </summary>
     public string PayloadJson { get; init; } = string.Empty;
 }
+
+/// <summary>
+/// The words <see cref="AgentMethodResponse.Status"/> takes.
+/// </summary>
+public static class AgentMethodStatus
+{
+    public const string Ok = "Ok";
+    public const string Error = "Error";
+    public const string Unsupported = "Unsupported";
+    public const string NotImplemented = "NotImplemented";
+    public const string Unavailable = "Unavailable";
+}
