@@ -56,6 +56,30 @@ public sealed class RunningProgram : IAsyncDisposable
     }
 
     /// <summary>
+    /// Starts the connector listening on the pipe given, on a copy of the directory seed in the
+    /// folder. Its Program.cs reads the JSON settings after the environment, so the tests'
+    /// settings come in an environment with no JSON file.
+    /// </summary>
+    public static RunningProgram StartConnector(string pipeName, string folder)
+    {
+        var directoryFile = Path.Combine(folder, "directory.json");
+        File.Copy(Path.Combine(RepoRoot, "stubs", "DirectoryServices", "directory-seed.json"), directoryFile);
+        return Start(
+            Path.Combine("003_SolbeLorAgentConnector", "src"),
+            "SolbeLor.Agent.Connector",
+            new Dictionary<string, string>
+            {
+                ["ASPNETCORE_ENVIRONMENT"] = "Test",
+                ["Kestrel__Endpoints__ConnectorPipe__Url"] = $"http://unix:{Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName)}",
+                ["Kestrel__Endpoints__ConnectorPipe__Protocols"] = "Http2",
+                ["DirectoryService__Domain"] = "intranet.example.test",
+                ["DirectoryService__Container"] = "DC=intranet,DC=example,DC=test",
+                ["DirectoryStub__File"] = directoryFile,
+                ["ConnectorLogsPath"] = folder,
+            });
+    }
+
+    /// <summary>
     /// Waits until the program prints a line containing the text, and fails with its output when it
     /// does not.
     /// </summary>

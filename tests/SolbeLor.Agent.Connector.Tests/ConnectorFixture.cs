@@ -22,9 +22,7 @@ public sealed class ConnectorFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var directoryFile = Path.Combine(_folder, "directory.json");
-        File.Copy(Path.Combine(RunningProgram.RepoRoot, "stubs", "DirectoryServices", "directory-seed.json"), directoryFile);
-        Connector = StartConnector(_pipeName, directoryFile, _folder);
+        Connector = RunningProgram.StartConnector(_pipeName, _folder);
         await Connector.WaitForOutputAsync("Now listening on");
 
         _channel = GrpcChannel.ForAddress("http://localhost", new GrpcChannelOptions
@@ -40,25 +38,6 @@ public sealed class ConnectorFixture : IAsyncLifetime
             },
         });
     }
-
-    /// <summary>
-    /// Starts the connector listening on the pipe given. Its Program.cs reads the JSON settings
-    /// after the environment, so the tests' settings come in an environment with no JSON file.
-    /// </summary>
-    public static RunningProgram StartConnector(string pipeName, string directoryFile, string logsFolder) =>
-        RunningProgram.Start(
-            Path.Combine("003_SolbeLorAgentConnector", "src"),
-            "SolbeLor.Agent.Connector",
-            new Dictionary<string, string>
-            {
-                ["ASPNETCORE_ENVIRONMENT"] = "Test",
-                ["Kestrel__Endpoints__ConnectorPipe__Url"] = $"http://unix:{Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName)}",
-                ["Kestrel__Endpoints__ConnectorPipe__Protocols"] = "Http2",
-                ["DirectoryService__Domain"] = "intranet.example.test",
-                ["DirectoryService__Container"] = "DC=intranet,DC=example,DC=test",
-                ["DirectoryStub__File"] = directoryFile,
-                ["ConnectorLogsPath"] = logsFolder,
-            });
 
     public async Task<AgentMethodResponse> InvokeAsync(string method, string payloadJson)
     {

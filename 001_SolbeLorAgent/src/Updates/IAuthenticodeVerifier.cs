@@ -5,5 +5,5 @@ public interface IAuthenticodeVerifier
     /// <summary>
     /// Returns a string taken from the file's Authenticode signature.
     /// </summary>
-    string Verify(string filePath);
+    string? Verify(string filePath);
 }
