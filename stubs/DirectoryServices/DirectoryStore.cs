@@ -93,8 +93,14 @@ internal sealed class DirectoryStore
     {
         lock (_lock)
         {
-            if (!_entries.Remove(dn, out var attributes) || !_entries.ContainsKey(ParentOf(newDn)))
+            if (!_entries.ContainsKey(ParentOf(newDn)) || !_entries.Remove(dn, out var attributes))
                 throw NoSuchObject();
+            if (_entries.ContainsKey(newDn))
+            {
+                _entries[dn] = attributes;
+                throw new COMException("The object already exists.", unchecked((int)0x80071392));
+            }
+
             _entries[newDn] = attributes;
             foreach (var entry in _entries.Values)
             {

@@ -40,7 +40,16 @@ public sealed class LifecycleMethodHandler : ILifecycleMethodHandler
         switch (method)
         {
             case "connector.deploy":
-                var account = ReadAccount(payloadJson) ?? _options.ConnectorAccount;
+                string? account;
+                try
+                {
+                    account = ReadAccount(payloadJson) ?? _options.ConnectorAccount;
+                }
+                catch (JsonException ex)
+                {
+                    return Answer(ServiceAccountAssignment.Fail($"The connector.deploy payload is not valid JSON: {ex.Message}"));
+                }
+
                 if (string.IsNullOrWhiteSpace(account))
                     return Answer(ServiceAccountAssignment.Fail("No connector account: the payload names none and Agent:ConnectorAccount is not set."));
                 var assignment = await _serviceAccounts.AssignAsync(account, timeoutSource.Token);
