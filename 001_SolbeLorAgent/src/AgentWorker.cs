@@ -81,7 +81,12 @@ public sealed class AgentWorker : BackgroundService
             _statusReporter.ClearConnection(connection);
             return Task.CompletedTask;
         };
-        connection.Reconnected += _ => OnConnectedAsync(connection, hostId, stoppingToken);
+        connection.Reconnected += connectionId =>
+        {
+            // Reported in the background: the report goes over the connection raising this event.
+            _ = OnConnectedAsync(connection, hostId, stoppingToken);
+            return Task.CompletedTask;
+        };
 
         var started = DateTime.UtcNow;
         for (var attempt = 0; ; attempt++)

@@ -27,10 +27,6 @@ public sealed class RunningProgram : IAsyncDisposable
 
     public string Output => string.Join('\n', _lines);
 
-    public bool HasExited => _process.HasExited;
-
-    public int ExitCode => _process.ExitCode;
-
     public static RunningProgram Start(string projectFolder, string assemblyName, IDictionary<string, string> environment, params string[] args)
     {
         var folder = Path.Combine(RepoRoot, projectFolder);

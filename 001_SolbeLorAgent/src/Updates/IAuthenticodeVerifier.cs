@@ -3,7 +3,8 @@ namespace SolbeLor.Agent.Updates;
 public interface IAuthenticodeVerifier
 {
     /// <summary>
-    /// Returns a string taken from the file's Authenticode signature.
+    /// Returns null when the file's Authenticode signature is trusted and names the expected
+    /// signer; otherwise a one-line reason.
     /// </summary>
     string? Verify(string filePath);
 }
