@@ -11,14 +11,12 @@ using Attributes = Dictionary<string, List<string>>;
 [Flags]
 public enum AuthenticationTypes
 {
-    None = 0,
     Secure = 1,
     Encryption = 2,
 }
 
 public enum SearchScope
 {
-    Base = 0,
     OneLevel = 1,
     Subtree = 2,
 }

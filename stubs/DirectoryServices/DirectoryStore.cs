@@ -163,7 +163,6 @@ internal sealed class DirectoryStore
 
     private static bool InScope(string dn, string baseDn, SearchScope scope)
     {
-        if (scope == SearchScope.Base) return dn.Equals(baseDn, StringComparison.OrdinalIgnoreCase);
         for (var parent = ParentOf(dn); parent.Length > 0; parent = ParentOf(parent))
         {
             if (parent.Equals(baseDn, StringComparison.OrdinalIgnoreCase)) return true;
