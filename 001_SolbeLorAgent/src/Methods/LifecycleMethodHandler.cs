@@ -56,6 +56,7 @@ public sealed class LifecycleMethodHandler : ILifecycleMethodHandler
                 if (assignment.Succeeded)
                 {
                     _hostState.SaveConnectorAccount(account);
+                    _options.ConnectorAccount = account;
                     AgentMethodLog.ConnectorServiceAccountAssigned(_logger, account);
                 }
 

@@ -50,7 +50,9 @@ public sealed class WindowsServiceAccountManager : IServiceAccountManager
         var service = _options.ConnectorServiceName;
         try
         {
-            var sid = (SecurityIdentifier)new NTAccount(account).Translate(typeof(SecurityIdentifier));
+            var sid = string.Equals(account, "LocalSystem", StringComparison.OrdinalIgnoreCase)
+                ? new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null)
+                : (SecurityIdentifier)new NTAccount(account).Translate(typeof(SecurityIdentifier));
             GrantLogonRight(sid);
             ServiceAccountLog.LogonRightGranted(_logger, LogonRight);
 
@@ -73,7 +75,13 @@ public sealed class WindowsServiceAccountManager : IServiceAccountManager
         try
         {
             using var controller = new ServiceController(service);
-            if (controller.Status != ServiceControllerStatus.Running) controller.Start();
+            if (controller.Status == ServiceControllerStatus.Running)
+            {
+                controller.Stop();
+                controller.WaitForStatus(ServiceControllerStatus.Stopped, StatusTimeout);
+            }
+
+            controller.Start();
             controller.WaitForStatus(ServiceControllerStatus.Running, StatusTimeout);
             ServiceAccountLog.ConnectorServiceRunning(_logger, service);
             return ServiceAccountAssignment.Ok();
