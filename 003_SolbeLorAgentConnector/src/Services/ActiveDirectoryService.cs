@@ -207,7 +207,8 @@ public class ActiveDirectoryService : IActiveDirectoryService
         {
             try
             {
-                using var entry = (DirectoryEntry)user.GetUnderlyingObject();
+                // The principal's own entry, read again below: the principal's using releases it.
+                var entry = (DirectoryEntry)user.GetUnderlyingObject();
                 entry.Properties["proxyAddresses"].Add($"SMTP:{emailAddress}");
                 entry.CommitChanges();
             }
