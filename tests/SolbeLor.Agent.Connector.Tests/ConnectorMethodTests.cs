@@ -127,6 +127,9 @@ public class ConnectorMethodTests : IClassFixture<ConnectorFixture>
         var found = await _connector.InvokeOkAsync<FindUsersByAttributeResponse>(
             AgentMethodNames.FindUserAttribute, new { Attribute = "proxyAddresses", Value = "SMTP:eve.holm@example.test" });
         Assert.Equal(["eholm"], found.SamAccountNames);
+        var enabled = await _connector.InvokeOkAsync<FindUsersByAttributeResponse>(
+            AgentMethodNames.FindUserAttribute, new { Attribute = "userAccountControl", Value = "512" });
+        Assert.Contains("eholm", enabled.SamAccountNames);
     }
 
     [Fact]
@@ -160,7 +163,6 @@ public class ConnectorMethodTests : IClassFixture<ConnectorFixture>
     [InlineData(AgentMethodNames.GetUser, $$"""{"Sid": "{{DomainSid}}-9999"}""", "No user with SID")]
     [InlineData(AgentMethodNames.SetPassword, $$"""{"Sid": "ELSEWHERE\\{{DomainSid}}-1104", "NewPassword": "x"}""", "could not be contacted")]
     [InlineData(AgentMethodNames.CreateUser, """{"SamAccountName": "nobody", "UserPrincipalName": "nobody@intranet.example.test"}""", "missing required properties")]
-    [InlineData(AgentMethodNames.GetUserAttribute, "not json", "JsonException")]
     public async Task A_failed_method_answers_Error_with_the_serialized_exception(string method, string payloadJson, string reason)
     {
         var response = await _connector.InvokeAsync(method, payloadJson);

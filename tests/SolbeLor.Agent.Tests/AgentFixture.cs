@@ -46,6 +46,8 @@ public sealed class AgentFixture : IAsyncLifetime
         HostId = await EnrollAsync();
         Agent = StartAgent(HostId, ConnectorPipe);
         await Agent.WaitForOutputAsync("Connected to agent hub");
+        // The agent reports its status after it logs the connect: wait until the stand-in holds it.
+        await Api.WaitForOutputAsync($"Host {HostId} reported");
     }
 
     /// <summary>

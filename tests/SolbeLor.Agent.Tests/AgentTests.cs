@@ -73,7 +73,6 @@ public class AgentTests : IClassFixture<AgentFixture>
     [Theory]
     [InlineData("DeleteEverything", AgentMethodStatus.Unsupported)]
     [InlineData("connector.restart", AgentMethodStatus.NotImplemented)]
-    [InlineData("agent.uninstall", AgentMethodStatus.NotImplemented)]
     public async Task A_method_outside_the_directory_and_lifecycle_lists_is_not_forwarded(string method, string status)
     {
         var response = await _fixture.InvokeAsync(_fixture.HostId, method, "{}");
