@@ -82,7 +82,9 @@ public class ConnectorMethodTests : IClassFixture<ConnectorFixture>
         Assert.Contains("ajensen", sales.Members);
         Assert.DoesNotContain("ajensen", staff.Members);
         Assert.Equal("Sales team", sales.Properties["description"].ToString());
-        Assert.Contains(response.Units, unit => unit.Name == "Engineering" && unit.ParentObjectGuid == staff.ObjectGuid);
+        var engineering = Assert.Single(response.Units, unit => unit.Name == "Engineering");
+        Assert.Equal(staff.ObjectGuid, engineering.ParentObjectGuid);
+        Assert.Equal(["bnielsen", "chansen"], engineering.Members.Order());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Runtime.Versioning;
 using System.ServiceProcess;
 using Microsoft.Extensions.Logging;
@@ -16,6 +17,8 @@ public sealed class UnconfiguredConnectorStateProvider : IConnectorStateProvider
 [SupportedOSPlatform("windows")]
 public sealed class WindowsConnectorServiceStateProvider : IConnectorStateProvider
 {
+    private const int ErrorServiceDoesNotExist = 1060;
+
     private readonly IOptions<AgentOptions> _options;
     private readonly ILogger<WindowsConnectorServiceStateProvider> _logger;
 
@@ -50,7 +53,7 @@ public sealed class WindowsConnectorServiceStateProvider : IConnectorStateProvid
                 ? ConnectorServiceState.Running
                 : ConnectorServiceState.Stopped;
         }
-        catch (InvalidOperationException ex)
+        catch (InvalidOperationException ex) when (ex.InnerException is Win32Exception { NativeErrorCode: ErrorServiceDoesNotExist })
         {
             // The service does not exist (SCM reports not-found).
             ConnectorStateLog.ConnectorServiceNotFound(_logger, options.ConnectorServiceName, ex);

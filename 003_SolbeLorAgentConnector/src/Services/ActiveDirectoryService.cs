@@ -131,7 +131,7 @@ public class ActiveDirectoryService : IActiveDirectoryService
             using var searcher = new DirectorySearcher(root)
             {
                 SearchScope = SearchScope.Subtree,
-                Filter = $"(&(objectClass=user)({attribute}={EscapeFilterValue(value)}))",
+                Filter = $"(&(objectClass=user)(!(objectClass=computer))({attribute}={EscapeFilterValue(value)}))",
             };
             searcher.PropertiesToLoad.Add("sAMAccountName");
 

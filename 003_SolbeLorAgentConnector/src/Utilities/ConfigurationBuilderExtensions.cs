@@ -22,10 +22,11 @@ public static class ConfigurationBuilderExtensions
 
         if (key != null)
         {
+            using var directoryService = key.OpenSubKey("DirectoryService");
             var data = new Dictionary<string, string>
             {
-                { "DirectoryService:Domain", key.OpenSubKey("DirectoryService")?.GetValue("Domain")?.ToString() },
-                { "DirectoryService:Container", key.OpenSubKey("DirectoryService")?.GetValue("Container")?.ToString() }
+                { "DirectoryService:Domain", directoryService?.GetValue("Domain")?.ToString() },
+                { "DirectoryService:Container", directoryService?.GetValue("Container")?.ToString() }
             };
 
             builder.AddInMemoryCollection(data);

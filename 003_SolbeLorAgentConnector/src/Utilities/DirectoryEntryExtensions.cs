@@ -39,7 +39,7 @@ public static class DirectoryEntryExtensions
         using var searcher = new DirectorySearcher(entry)
         {
             SearchScope = SearchScope.OneLevel,
-            Filter = "objectClass=user",
+            Filter = "(&(objectClass=user)(!(objectClass=computer)))",
         };
         searcher.PropertiesToLoad.Add("sAMAccountName");
 
