@@ -61,7 +61,7 @@ public sealed class RunningProgram : IAsyncDisposable
         var directoryFile = Path.Combine(folder, "directory.json");
         File.Copy(Path.Combine(RepoRoot, "stubs", "DirectoryServices", "directory-seed.json"), directoryFile);
         return Start(
-            Path.Combine("003_SolbeLorAgentConnector", "src"),
+            Path.Combine("src", "SolbeLor.Agent.Connector"),
             "SolbeLor.Agent.Connector",
             new Dictionary<string, string>
             {

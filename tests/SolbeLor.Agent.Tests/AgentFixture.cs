@@ -63,7 +63,7 @@ public sealed class AgentFixture : IAsyncLifetime
             ["Agent__MaxPackageSizeBytes"] = MaxPackageSizeBytes.ToString(),
         };
         foreach (var (name, value) in settings) environment[name] = value;
-        return RunningProgram.Start(Path.Combine("001_SolbeLorAgent", "src"), "SolbeLor.Agent", environment, args);
+        return RunningProgram.Start(Path.Combine("src", "SolbeLor.Agent"), "SolbeLor.Agent", environment, args);
     }
 
     public async Task<Guid> EnrollAsync()
