@@ -141,10 +141,10 @@ public sealed class WindowsHostCredentialProvider : IHostCredentialProvider
     {
         // The TPM provider is checked first. The software provider is tried only when no key is
         // found there, so at most one key is deleted on each call.
-        if (TryOpenKey(new CngProvider(PlatformCryptoProvider), out var tpmKey)
-            || TryOpenKey(CngProvider.MicrosoftSoftwareKeyStorageProvider, out tpmKey))
+        if (TryOpenKey(new CngProvider(PlatformCryptoProvider), out var persistedKey)
+            || TryOpenKey(CngProvider.MicrosoftSoftwareKeyStorageProvider, out persistedKey))
         {
-            tpmKey.Delete();
+            persistedKey.Delete();
             HostCredentialLog.PreviousHostKeyDeleted(_logger, KeyName);
         }
     }
