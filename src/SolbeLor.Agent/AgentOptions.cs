@@ -32,7 +32,7 @@ public class AgentOptions
 
     // The connector service's logon account (a configured LocalSystem/managed account).
     // null = leave the service's existing account untouched; set = the agent provisions and enforces
-    // this account on deploy and on every reconcile (ADR-006 #2). See Credentials/CONNECTOR-SERVICE-ACCOUNT-AUTOMATION.md.
+    // this account on deploy and on every reconcile.
     public string? ConnectorAccount { get; set; }
 
     // Durable local staging root for downloaded updates + update state.

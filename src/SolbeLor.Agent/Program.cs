@@ -49,7 +49,7 @@ if (OperatingSystem.IsWindows())
     // dormant until a connector.deploy job installs + starts the AD Connector service.
     builder.Services.AddSingleton<IConnectorStateProvider, WindowsConnectorServiceStateProvider>();
     // Real provisioning + lifecycle of the customer's connector service logon
-    // account (ADR-006 #2), Windows SCM-backed.
+    // account, Windows SCM-backed.
     builder.Services.AddSingleton<IServiceAccountManager, WindowsServiceAccountManager>();
     // Real agent self-update verification (verified-execution boundary):
     // Authenticode (Microsoft Trust Provider) + pinned signer subject +

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Options;
 namespace SolbeLor.Agent.Updates;
 
 /// <summary>
-/// The real Authenticode verifier (Windows-only, the same platform as the MSI; D-66b):
+/// The real Authenticode verifier (Windows-only, the same platform as the MSI):
 /// WinVerifyTrust with whole-chain revocation checking, URL retrieval from the cache only
 /// and no UI; then the leaf carries the expected signer organization exactly.
 /// </summary>
