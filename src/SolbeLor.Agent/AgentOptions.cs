@@ -5,7 +5,7 @@ public class AgentOptions
     /// <summary>
     /// This is the configuration section name that Program binds these options from.
     /// </summary>
-    public const string Position = "Agent";
+    public const string SectionName = "Agent";
 
     /// <summary>
     /// The empty default fails startup validation, so configuration must supply an absolute http or

@@ -32,7 +32,7 @@ builder.Services.AddWindowsService(options => options.ServiceName = "SolbeLor Ag
 // ValidateOnStart makes the host fail at startup when the URL is invalid. The empty default fails
 // Uri.TryCreate, so an unconfigured install never starts.
 builder.Services.AddOptions<AgentOptions>()
-       .Bind(builder.Configuration.GetSection(AgentOptions.Position))
+       .Bind(builder.Configuration.GetSection(AgentOptions.SectionName))
        .Validate(o => Uri.TryCreate(o.ApiBaseUrl, UriKind.Absolute, out var u)
                       && (u.Scheme == Uri.UriSchemeHttp || u.Scheme == Uri.UriSchemeHttps),
                  "AgentOptions.ApiBaseUrl must be a valid absolute http(s) URL (set it via the installer's APIURL input).")

@@ -88,7 +88,7 @@ public static class EnrollCli
                .AddJsonFile("appsettings.json", optional: true)
                .AddJsonFile($"appsettings.{builder.Environment.EnvironmentName}.json", optional: true)
                .AddAgentRegistry();
-        builder.Services.Configure<AgentOptions>(builder.Configuration.GetSection(AgentOptions.Position));
+        builder.Services.Configure<AgentOptions>(builder.Configuration.GetSection(AgentOptions.SectionName));
         if (OperatingSystem.IsWindows())
         {
             builder.Services.AddSingleton<IHostCredentialProvider, WindowsHostCredentialProvider>();
